@@ -1,0 +1,9 @@
+using System.Windows.Forms;
+using System.Web;
+
+namespace tubetilla
+{
+    class Helper
+    {
+    }
+}
