@@ -6,6 +6,22 @@ using System.Windows.Forms;
 namespace tubetilla
 {
     /// <summary>
+    /// One link that is downloaded and converted, with its row in the main window's grid.
+    /// </summary>
+    public class VideoTask
+    {
+        public String url;
+        public String title;
+        public String videoUrl;
+        /// <summary>
+        /// Set once the task is done.
+        /// </summary>
+        public String outputFile;
+        public FormatType toFormat;
+        public DataGridViewRow dgRow;
+    }
+
+    /// <summary>
     /// The order of members sets their underlying values, so adding a member in the middle
     /// renumbers the ones after it.
     /// </summary>
