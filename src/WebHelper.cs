@@ -86,10 +86,17 @@ namespace tubetilla
                     dataStream.Write(byteArray, 0, byteArray.Length);
                     dataStream.Close();
                 }
+
+                using (WebResponse webResponse = webRequest.GetResponse())
+                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
+                {
+                    retMessage = reader.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
             return retMessage.Trim() + "\n";
         }

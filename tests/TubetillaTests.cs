@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -117,6 +118,26 @@ namespace tubetilla.Tests
             }
         }
 
+        [Fact]
+        public void PostReturnsTheAnswerAndThrowsWhenNobodyAnswers()
+        {
+            WebRequest.DefaultWebProxy = null;
+            String url = "http://127.0.0.1:" + FreePort() + "/";
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            listener.BeginGetContext(result =>
+            {
+                HttpListenerContext context = listener.EndGetContext(result);
+                byte[] answer = Encoding.ASCII.GetBytes(" got " + new StreamReader(context.Request.InputStream).ReadToEnd() + " ");
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }, null);
+            Assert.Equal("got a=1&b=2\n", WebHelper.Post(url, "a=1&b=2"));
+            listener.Close();
+            Assert.Throws<WebException>(() => WebHelper.Post(url, "a=1"));
+        }
+
         private static String NewFolder()
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tubetilla-" + Guid.NewGuid())).FullName;
@@ -151,10 +172,7 @@ namespace tubetilla.Tests
         /// </summary>
         private static Process StartYouTube(String folder)
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = FreePort();
             Process server = Process.Start("python3", m_stubs + "/youtube.py " + folder + " " + port);
             for (int i = 0; i < 100; i++)
             {
@@ -170,6 +188,15 @@ namespace tubetilla.Tests
             }
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
             return server;
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static String Run(String fileName, String arguments)
