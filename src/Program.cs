@@ -6,7 +6,7 @@ namespace tubetilla
 {
     static class Program
     {
-        public static popUpProgress pp = null;
+        public static popUpProgress progressWindow = null;
         /// <summary> 
         /// The main entry point for the application.
         /// </summary>
@@ -31,9 +31,9 @@ namespace tubetilla
 
             // Create our main form
             Application.EnableVisualStyles();
-            // Created once before the main form runs, so Program.pp is set for the whole lifetime
-            // of the form.
-            pp = new popUpProgress();
+            // Created once before the main form runs, so Program.progressWindow is set for the whole
+            // lifetime of the form.
+            progressWindow = new popUpProgress();
             Application.Run(new MainForm());
         }
     }

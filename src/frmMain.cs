@@ -229,11 +229,11 @@ namespace tubetilla
                 else if (match.Success && duration > TimeSpan.Zero)
                 {
                     int percentage = (int)(TimeSpan.Parse(match.Groups[2].Value).Ticks * 100 / duration.Ticks);
-                    Invoke(new ConvertProgressChangedDelegate(Program.pp.ConvertProgressChanged), Math.Min(percentage, 99));
+                    Invoke(new ConvertProgressChangedDelegate(Program.progressWindow.ConvertProgressChanged), Math.Min(percentage, 99));
                 }
             }
             process.WaitForExit();
-            Invoke(new ConvertProgressChangedDelegate(Program.pp.ConvertProgressChanged), 100);
+            Invoke(new ConvertProgressChangedDelegate(Program.progressWindow.ConvertProgressChanged), 100);
             if (process.ExitCode != 0)
             {
                 throw new Exception("ffmpeg could not convert " + flvFile + " (exit code " + process.ExitCode + ").");

@@ -82,9 +82,9 @@ namespace tubetilla.Tests
             Run("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=2:size=320x240:rate=25 -f lavfi -i sine=duration=2 -c:v flv -c:a libmp3lame -ar 44100 " + folder + "/clip1.flv");
             File.WriteAllText(Path.Combine(folder, "clip1.txt"), "Tom & Jerry: live");
             Config.videoDirectory = folder;
-            if (Program.pp == null)
+            if (Program.progressWindow == null)
             {
-                Program.pp = new popUpProgress();
+                Program.progressWindow = new popUpProgress();
             }
             using (Process server = StartYouTube(folder))
             using (MainForm form = new MainForm())
